@@ -1,0 +1,12 @@
+namespace DordeNex.Pages
+{
+    public partial class loadingPage : global::Microsoft.Maui.Controls.ContentPage
+    {
+        
+        public loadingPage()
+        {
+            // Loads the XAML card and spinner; without it the page is empty.
+            InitializeComponent();
+        }
+    }
+}
