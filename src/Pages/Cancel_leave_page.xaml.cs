@@ -56,8 +56,8 @@ namespace DordeNex.Pages
             {
                 int dpmuId = Class.Common.LoggedInUserInfo.DPMUId;
                 // Dates go to the service as yyyy-MM-dd strings; the time part is dropped.
-                string fromDate = FromDatePicker.Date.ToString("yyyy-MM-dd");
-                string toDate = ToDatePicker.Date.ToString("yyyy-MM-dd");
+                string fromDate = FromDatePicker.Date?.ToString("yyyy-MM-dd");
+                string toDate = ToDatePicker.Date?.ToString("yyyy-MM-dd");
 
                 var service = new Service.CancelleaveService();
                 var apiResponse = await service.cancelleave(dpmuId, fromDate, toDate);

@@ -1,4 +1,4 @@
-using DordeNex.Class.Common;
+using static DordeNex.Class.Common;
 using DordeNex.Service;
 
 namespace DordeNex.Pages;

@@ -43,8 +43,8 @@ public partial class leave_page : ContentPage
         try
         {
             int DPMUId = Common.LoggedInUserInfo.DPMUId;
-            string fromDate = FromDatePicker.Date.ToString("yyyy-MM-dd");
-            string toDate = ToDatePicker.Date.ToString("yyyy-MM-dd");
+            string fromDate = FromDatePicker.Date?.ToString("yyyy-MM-dd");
+            string toDate = ToDatePicker.Date?.ToString("yyyy-MM-dd");
             // With no type picked, "Leave" is sent.
             string selectedLeaveType = LeaveTypePicker.SelectedItem?.ToString() ?? "Leave";
             string remark = RemarkEditor.Text ?? "";

@@ -8,7 +8,7 @@ using DordeNex.Repo;
 
 namespace DordeNex.Service
 {
-    public class CheckInService : ICheckIn
+    public class CheckInService : IcheckIn
     {
         private static readonly HttpClient client = new HttpClient();
 

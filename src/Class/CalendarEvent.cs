@@ -1,0 +1,8 @@
+namespace DordeNex.Class
+{
+    public class CalendarEvent
+    {
+        public DateTime Date { get; set; }
+        public string? EventText { get; set; }
+    }
+}

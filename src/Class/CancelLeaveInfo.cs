@@ -1,0 +1,8 @@
+namespace DordeNex.Class
+{
+    public class CancelLeaveInfo
+    {
+        public bool Status { get; set; }
+        public string? Message { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DordeNex.Class
+{
+    public class InfoVersionPayload
+    {
+        public string? Version { get; set; }
+    }
+}
