@@ -26,6 +26,7 @@ namespace Server
             var seed = JsonSerializer.Deserialize<Seed>(File.ReadAllText(seedPath), new JsonSerializerOptions(JsonSerializerDefaults.Web))
                 ?? throw new InvalidOperationException("Empty seed file: " + seedPath);
             var state = new State(seed);
+            builder.Services.AddSingleton(state);
 
             var app = builder.Build();
             app.Use(async (context, next) =>
