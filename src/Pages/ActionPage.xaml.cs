@@ -278,7 +278,7 @@ namespace DordeNex.Pages
                     if (ftppath != null)
                     {
                         Console.WriteLine("Image info successfully added to the server.");
-                        await Navigation.PushAsync(new Successfulpage());
+                        await Navigation.PushAsync(new Successfulpage03());
                     }
                     else
                     {

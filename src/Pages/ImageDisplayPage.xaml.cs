@@ -356,8 +356,8 @@ public partial class ImageDisplayPage : ContentPage
     }
     private void Retake_btn(object sender, EventArgs e)
     {
-        // The page itself is the sender. Only subscribers registered for "TriggerRetake" with this
+        // The page itself is the sender. Only subscribers registered for "TriggerCheckIn" with this
         // sender type receive it.
-        MessagingCenter.Send(this, "TriggerRetake");
+        MessagingCenter.Send(this, "TriggerCheckIn");
     }
 }

@@ -50,6 +50,9 @@ public abstract class AppRig : IDisposable
         global::Phone.Device.CameraFile = null;
         var phone = new global::Phone.Phone { Print = _ => { } };
         phone.Start();
+        // Pages of the phone started before would still answer the app's messages until collected.
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
         return phone;
     }
 
