@@ -39,12 +39,12 @@ public abstract class AppRig : IDisposable
 
     /// <summary>
     /// Starts the app on a phone whose storage is the folder data (a new one when null), with the
-    /// network on, permissions granted, no GPS fix and no photo.
+    /// network on unless said, permissions granted, no GPS fix and no photo.
     /// </summary>
-    protected global::Phone.Phone StartPhone(string? data = null)
+    protected global::Phone.Phone StartPhone(string? data = null, bool online = true)
     {
         global::Phone.Device.Install(data ?? Directory.CreateTempSubdirectory("phone").FullName);
-        global::Phone.Device.Online = true;
+        global::Phone.Device.Online = online;
         global::Phone.Device.PermissionsGranted = true;
         global::Phone.Device.Gps = null;
         global::Phone.Device.CameraFile = null;

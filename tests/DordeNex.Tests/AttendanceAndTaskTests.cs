@@ -19,6 +19,12 @@ public class AttendanceAndTaskTests : AppRig
         var phone = LoggedIn();
         Device.Gps = new Location(23.2599, 77.4126);
         Device.CameraFile = Photo("first.jpg");
+        phone.Run("permissions off");
+        phone.Run("tap Check In");
+        Assert.Contains("Permission Denied: Camera and location permissions are required to proceed.", phone.Alerts);
+        Assert.IsType<Dashboard>(phone.CurrentPage);
+
+        phone.Run("permissions on");
         var screen = phone.Run("tap Check In")!;
         Assert.IsType<ImageDisplayPage>(phone.CurrentPage);
         Assert.Contains("label \"23.2599\"\nlabel \"77.4126\"\nlabel \"" + DateTime.Now.ToString("dd/MM/yyyy") + "\"", screen);
@@ -73,6 +79,10 @@ public class AttendanceAndTaskTests : AppRig
     {
         var phone = LoggedIn();
         Device.Gps = new Location(23.2599, 77.4126);
+        phone.Run("tap Capture Image");
+        Assert.Contains("Cancelled: Image capture was cancelled.", phone.Alerts);
+        Assert.IsType<Dashboard>(phone.CurrentPage);
+
         Device.CameraFile = Photo("task.jpg");
         phone.Run("tap Capture Image");
         Assert.IsType<ActionPage>(phone.CurrentPage);

@@ -19,11 +19,7 @@ public class JobTests : AppRig
         LoggedIn(data);
         Assert.IsType<Dashboard>(StartPhone(data).CurrentPage);
 
-        Device.Install(data);
-        Device.Online = false;
-        var offline = new global::Phone.Phone { Print = _ => { } };
-        offline.Start();
-        Assert.IsType<NoInternetPage>(offline.CurrentPage);
+        Assert.IsType<NoInternetPage>(StartPhone(data, online: false).CurrentPage);
 
         StartServer(seed => seed["newestVersion"] = "1.0.6");
         Assert.IsType<UpdatePage>(StartPhone(data).CurrentPage);
@@ -34,10 +30,7 @@ public class JobTests : AppRig
     [Fact]
     public void NoInternet_RetryWithTheNetworkBack_ReachesLogin()
     {
-        Device.Install(Directory.CreateTempSubdirectory("phone").FullName);
-        Device.Online = false;
-        var phone = new global::Phone.Phone { Print = _ => { } };
-        phone.Start();
+        var phone = StartPhone(online: false);
         Assert.IsType<NoInternetPage>(phone.CurrentPage);
 
         phone.Run("tap Retry");
@@ -130,7 +123,8 @@ public class JobTests : AppRig
         Assert.Equal((DateTime.Today.AddDays(2), DateTime.Today.AddDays(3)), (leave.From, leave.To));
 
         phone.Run("menu Apply Leave");
-        phone.Run($"date FromDatePicker {Today(3)}");
+        phone.Run($"date ToDatePicker {Today(2)}");
+        Assert.Contains($"date ToDatePicker: {Today(3)}", phone.Run($"date FromDatePicker {Today(3)}"));
         phone.Run("tap ✅ Submit Request");
         Assert.Contains("Leave Already Applied: Leave already exists for the selected dates", phone.Alerts);
         Assert.IsType<leave_page>(phone.CurrentPage);
