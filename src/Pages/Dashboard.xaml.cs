@@ -740,7 +740,6 @@ namespace DordeNex.Pages
 
                         if (photo != null)
                         {
-                            await Navigation.PushAsync(new loadingPage());
                             string localFilePath = Path.Combine(FileSystem.CacheDirectory, photo.FileName);
                             using (Stream sourceStream = await photo.OpenReadAsync())
                             using (FileStream localFileStream = File.OpenWrite(localFilePath))

@@ -58,6 +58,11 @@ public class AttendanceAndTaskTests : AppRig
         Device.Gps = new Location(23.2599, 77.4126);
         Device.CameraFile = Photo("out.jpg", 800, 600);
         phone.Run("tap Check Out");
+        Assert.IsType<ImageDisplayPage2>(phone.CurrentPage);
+        phone.Run("back");
+        Assert.IsType<Dashboard>(phone.CurrentPage);
+
+        phone.Run("tap Check Out");
         Device.CameraFile = Photo("large.jpg", 4000, 3000);
         phone.Run("tap Retake Image");
         Assert.True(phone.WaitFor(p => p.CurrentPage is ImageDisplayPage2 && p.Screen().Contains("large.jpg")));
