@@ -246,24 +246,24 @@ namespace Phone
         /// The visible controls of the screen in reading order: the current page, its open popup and
         /// the flyout when it is open.
         /// </summary>
-        List<(Element Element, string? Text, bool Tappable, int Depth)> Controls()
+        List<(Element Element, string? Text, bool Tappable)> Controls()
         {
-            var found = new List<(Element, string?, bool, int)>();
+            var found = new List<(Element, string?, bool)>();
             var page = CurrentPage;
             if (page == null)
                 return found;
-            Walk(page, 0, found);
+            Walk(page, found);
             if (page.OpenPopup() is Popup popup)
-                Walk(popup, 0, found);
+                Walk(popup, found);
             if (shell!.FlyoutIsPresented)
             {
                 flyoutFooter ??= (View)shell.FlyoutFooterTemplate.CreateContent();
-                Walk(flyoutFooter, 0, found);
+                Walk(flyoutFooter, found);
             }
             return found;
         }
 
-        void Walk(Element element, int depth, List<(Element, string?, bool, int)> found)
+        void Walk(Element element, List<(Element, string?, bool)> found)
         {
             if (element is VisualElement { IsVisible: false })
                 return;
@@ -274,15 +274,15 @@ namespace Phone
                 Label l => l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text,
                 _ => null,
             };
-            found.Add((element, text, tappable, depth));
+            found.Add((element, text, tappable));
             if (element is CollectionView list)
             {
                 foreach (var row in Rows(list))
-                    Walk(row, depth + 1, found);
+                    Walk(row, found);
                 return;
             }
             foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
-                Walk(child, depth + 1, found);
+                Walk(child, found);
         }
 
         /// <summary>
@@ -312,10 +312,8 @@ namespace Phone
             if (page == null)
                 return "(no page)";
             var screen = new StringBuilder($"== {page.GetType().Name} \"{page.Title}\"\n");
-            var controls = Controls();
-            for (int i = 0; i < controls.Count; i++)
+            foreach (var (element, text, tappable) in Controls())
             {
-                var (element, text, tappable, depth) = controls[i];
                 string? name = NameOf(element);
                 string? line = element switch
                 {
