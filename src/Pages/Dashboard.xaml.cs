@@ -104,6 +104,7 @@ namespace DordeNex.Pages
                 await DisplayAlert("Error", "Something went wrong. Please login again.", "OK");
                 Preferences.Clear();
                 await Navigation.PushAsync(new LoginPage());
+                return;
             }
 
             DateTime today = DateTime.Today;

@@ -20,6 +20,7 @@ namespace Phone
     public sealed class Phone
     {
         static readonly UiThread ui = new();
+        static readonly List<Exception> crashes = new();
         readonly List<string> alerts = new();
         readonly Dictionary<CollectionView, (object? Source, List<View> Rows)> rows = new();
         Window? window;
@@ -33,6 +34,12 @@ namespace Phone
         /// Alerts shown since the phone started, as "Title: Message".
         /// </summary>
         public IReadOnlyList<string> Alerts { get { lock (alerts) return alerts.ToList(); } }
+
+        /// <summary>
+        /// Exceptions that escaped the app's UI code since the phone started; each would end the app
+        /// on Android.
+        /// </summary>
+        public IReadOnlyList<Exception> Crashes { get { lock (crashes) return crashes.ToList(); } }
 
         public Page? CurrentPage => shell?.CurrentPage;
 
@@ -54,6 +61,7 @@ namespace Phone
         {
             Device.CurrentPage = () => CurrentPage;
             Device.Print = line => Print(line);
+            lock (crashes) crashes.Clear();
             ui.Invoke(() =>
             {
                 var mauiApp = MauiProgram.CreateMauiApp();
@@ -441,6 +449,7 @@ namespace Phone
                         catch (Exception e)
                         {
                             Console.WriteLine("app error: " + e);
+                            lock (crashes) crashes.Add(e);
                         }
                         finally
                         {

@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using Xunit;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 
@@ -22,9 +23,10 @@ public abstract class AppRig : IDisposable
     protected AppRig() => StartServer();
 
     /// <summary>
-    /// Starts a fresh server from the seed beside it, changed by edit.
+    /// Starts a fresh server from the seed beside it, changed by edit; it drops the connection of
+    /// each request that drop picks.
     /// </summary>
-    protected void StartServer(Action<JsonNode>? edit = null)
+    protected void StartServer(Action<JsonNode>? edit = null, Func<HttpContext, bool>? drop = null)
     {
         server?.StopAsync().GetAwaiter().GetResult();
         var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")))!;
@@ -32,6 +34,8 @@ public abstract class AppRig : IDisposable
         var seedPath = Path.Combine(Folder, $"seed{Guid.NewGuid():N}.json");
         File.WriteAllText(seedPath, seed.ToJsonString());
         server = global::Server.ServerApp.Create(new[] { "--seed", seedPath, "--urls", "http://127.0.0.1:0" });
+        if (drop != null)
+            server.Use(async (context, next) => { if (drop(context)) context.Abort(); else await next(); });
         server.StartAsync().GetAwaiter().GetResult();
         State = server.Services.GetRequiredService<global::Server.State>();
         global::Phone.Phone.Server = new Uri(server.Urls.First());

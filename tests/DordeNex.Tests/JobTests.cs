@@ -105,6 +105,15 @@ public class JobTests : AppRig
         phone = StartPhone(data);
         Assert.Contains("Session Expired: Your session has expired. Please login again.", phone.Alerts);
         Assert.IsType<LoginPage>(phone.CurrentPage);
+
+        StartServer();
+        LoggedIn(data);
+        Class.Common.LoggedInUserInfo = null; // as in a new app process
+        StartServer(drop: context => context.Request.Path == "/api/Auth/Login");
+        phone = StartPhone(data);
+        Assert.Contains("Error: Something went wrong. Please login again.", phone.Alerts);
+        Assert.IsType<LoginPage>(phone.CurrentPage);
+        Assert.Empty(phone.Crashes);
     }
 
     [Fact]
