@@ -54,7 +54,7 @@ namespace DordeNex
             // All three saved sign-in keys are removed before leaving, so the next login page
             // starts with no stored credentials or user info; Remove on a missing key is harmless.
             Microsoft.Maui.Storage.Preferences.Remove("Username");
-            Microsoft.Maui.Storage.Preferences.Remove("Password");
+            Microsoft.Maui.Storage.SecureStorage.Default.Remove("Password");
             Microsoft.Maui.Storage.Preferences.Remove("LoggedInUserInfo");
             // The login page is pushed onto the current navigation stack rather than replacing the
             // shell.

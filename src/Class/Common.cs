@@ -11,13 +11,13 @@ namespace DordeNex.Class
         public static GetInfo? DpmuData { get; set; }
 
         /// <summary>
-        /// Restores what LoginPage saved in Preferences. A session already held in memory is newer
-        /// than the saved one, so it is kept.
+        /// Restores what LoginPage saved in Preferences and, for the password, SecureStorage. A
+        /// session already held in memory is newer than the saved one, so it is kept.
         /// </summary>
-        public static void LoadFromPreferences()
+        public static async Task LoadFromPreferences()
         {
             Username = Preferences.Get("Username", string.Empty);
-            Password = Preferences.Get("Password", string.Empty);
+            Password = await SecureStorage.Default.GetAsync("Password") ?? string.Empty;
 
             string json = Preferences.Get("LoggedInUserInfo", string.Empty);
             if (LoggedInUserInfo == null && !string.IsNullOrEmpty(json))

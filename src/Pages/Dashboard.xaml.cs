@@ -64,7 +64,7 @@ namespace DordeNex.Pages
 
          
             string savedEmail = Microsoft.Maui.Storage.Preferences.Get("Username", string.Empty);
-            string savedPassword = Microsoft.Maui.Storage.Preferences.Get("Password", string.Empty);
+            string savedPassword = await Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("Password") ?? string.Empty;
 
            
             if (string.IsNullOrWhiteSpace(savedEmail) || string.IsNullOrWhiteSpace(savedPassword))
@@ -89,7 +89,7 @@ namespace DordeNex.Pages
 
                     Preferences.Clear();
                     Preferences.Remove("Username");
-                    Preferences.Remove("Password");
+                    SecureStorage.Default.Remove("Password");
                     Preferences.Remove("LoggedInUserInfo");
 
                     await Navigation.PushAsync(new LoginPage());
@@ -103,6 +103,7 @@ namespace DordeNex.Pages
                 Console.WriteLine("Error during login validation: " + ex.Message);
                 await DisplayAlert("Error", "Something went wrong. Please login again.", "OK");
                 Preferences.Clear();
+                SecureStorage.Default.Remove("Password");
                 await Navigation.PushAsync(new LoginPage());
                 return;
             }
@@ -112,7 +113,7 @@ namespace DordeNex.Pages
             try
             {
               
-                Common.LoadFromPreferences();
+                await Common.LoadFromPreferences();
                 GetService getService = new GetService();
                 GetInfo response = await getService.Getrepo(DordeNex.Class.Common.LoggedInUserInfo.DPMUId);
 

@@ -69,9 +69,9 @@ namespace DordeNex.Pages
                 // Check if login was successful and the token is not null or empty
                 if (InfoLogin != null && !string.IsNullOrEmpty(InfoLogin.Token))
                 {
-                    // Save username and password to preferences
+                    // Save the username to preferences and the password to secure storage
                     Preferences.Set("Username", username);
-                    Preferences.Set("Password", password);
+                    await SecureStorage.Default.SetAsync("Password", password);
 
                     // Convert InfoLogin object to JSON string
                     string loggedInUserInfoJson = Newtonsoft.Json.JsonConvert.SerializeObject(InfoLogin);

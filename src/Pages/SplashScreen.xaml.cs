@@ -40,7 +40,7 @@ namespace DordeNex.Pages
                 // Saved login is cleared first, so the dashboard is not opened from old
                 // credentials.
                 Preferences.Remove("Username");
-                Preferences.Remove("Password");
+                SecureStorage.Default.Remove("Password");
                 Preferences.Remove("LoggedInUserInfo");
 
                 await Navigation.PushAsync(new UpdatePage());
@@ -49,7 +49,7 @@ namespace DordeNex.Pages
 
             // Check login status
             string username = Preferences.Get("Username", string.Empty);
-            string password = Preferences.Get("Password", string.Empty);
+            string password = await SecureStorage.Default.GetAsync("Password") ?? string.Empty;
 
             // Both values must be non-empty to skip login.
             if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))

@@ -1,6 +1,7 @@
-// Stand-in for the Android phone's device services (MAUI Essentials): preferences kept in a file,
-// the network switch, a GPS fix, a camera that returns a file you name, a screen capture, the app's
-// folders and files, the launcher and browser, and the answer to permission requests.
+// Stand-in for the Android phone's device services (MAUI Essentials): preferences and secure
+// storage (keystore-backed on Android) kept in files, the network switch, a GPS fix, a camera that
+// returns a file you name, a screen capture, the app's folders and files, the launcher and browser,
+// and the answer to permission requests.
 using System.Reflection;
 using System.Text.Json;
 using HarmonyLib;
@@ -36,6 +37,7 @@ namespace Phone
             Directory.CreateDirectory(Path.Combine(DataFolder, "cache"));
             var services = new Services();
             Set(typeof(Preferences), new PreferencesFile(Path.Combine(DataFolder, "preferences.json")));
+            Set(typeof(SecureStorage), new PreferencesFile(Path.Combine(DataFolder, "secure-storage.json")));
             Set(typeof(Connectivity), services);
             Set(typeof(Geolocation), services);
             Set(typeof(MediaPicker), services);
@@ -75,7 +77,7 @@ namespace Phone
             return false;
         }
 
-        sealed class PreferencesFile : IPreferences
+        sealed class PreferencesFile : IPreferences, ISecureStorage
         {
             readonly string path;
             readonly Dictionary<string, string> values;
@@ -95,6 +97,11 @@ namespace Phone
             {
                 lock (values) return values.TryGetValue(key, out var json) ? JsonSerializer.Deserialize<T>(json)! : defaultValue;
             }
+
+            public Task<string?> GetAsync(string key) => Task.FromResult(Get<string?>(key, null, null));
+            public Task SetAsync(string key, string value) { Set(key, value, null); return Task.CompletedTask; }
+            public bool Remove(string key) { lock (values) { bool removed = values.Remove(key); Save(); return removed; } }
+            public void RemoveAll() => Clear(null);
 
             void Save() => File.WriteAllText(path, JsonSerializer.Serialize(values));
         }

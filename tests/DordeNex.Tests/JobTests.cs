@@ -75,6 +75,7 @@ public class JobTests : AppRig
         phone.Run($"type PasswordEntry {Password}");
         var screen = phone.Run("tap Log In")!;
         Assert.IsType<Dashboard>(phone.CurrentPage);
+        Assert.DoesNotContain(Password, File.ReadAllText(Path.Combine(Device.DataFolder, "preferences.json")));
         Assert.Contains("label \"Madhya Pradesh\"\nlabel \"Bhopal\"\nlabel \"Central Zone\"\nlabel \"9876543210\"", screen);
         Assert.Contains("label \"Total Tasks\"\nlabel \"2\"", screen);
         Assert.Contains("label \"Visit the Ward 4 health centre\"", screen);
