@@ -159,12 +159,12 @@ namespace DordeNex.Pages
                         using (var croppedStream = new MemoryStream())
                         {
                             SKImage.FromBitmap(croppedBitmap).Encode().SaveTo(croppedStream);
-                            // The stream is rewound so the upload reads from the start. The same
-                            // stream also backs the image source set below.
+                            // The stream is rewound so the upload reads from the start. The image
+                            // source set below reads its own copy of the bytes.
                             croppedStream.Position = 0;
 
                             // Set the cropped image to the UI and handle further operations (e.g., upload)
-                            CapturedImage.Source = ImageSource.FromStream(() => croppedStream);
+                            CapturedImage.Source = ImageSource.FromStream(() => new MemoryStream(croppedStream.ToArray()));
 
                             // The upload must succeed first, because the URL it returns is what
                             // gets reported to the server.

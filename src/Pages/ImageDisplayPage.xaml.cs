@@ -168,12 +168,12 @@ public partial class ImageDisplayPage : ContentPage
                     using (var croppedStream = new MemoryStream())
                     {
                         croppedBitmap.Encode(croppedStream, SKEncodedImageFormat.Png, 100);
-                        // Rewind after encoding, so both the on-screen preview and the upload read
-                        // the PNG from its first byte.
+                        // Rewind after encoding, so the upload reads the PNG from its first byte.
+                        // The on-screen preview reads its own copy of the bytes.
                         croppedStream.Position = 0;
 
                         // Show the cropped image
-                        CapturedImage.Source=ImageSource.FromStream(()=>croppedStream);
+                        CapturedImage.Source=ImageSource.FromStream(()=>new MemoryStream(croppedStream.ToArray()));
 
                         // Perform the upload
                         var imageUrl=await UploadImageAsync(croppedStream);

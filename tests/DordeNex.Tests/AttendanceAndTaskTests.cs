@@ -36,6 +36,10 @@ public class AttendanceAndTaskTests : AppRig
 
         phone.Run("tap Check In");
         Assert.True(phone.WaitFor(p => p.CurrentPage is Successfulpage));
+        var preview = phone.CurrentPage!.Navigation.NavigationStack.OfType<ImageDisplayPage>().Last().FindByName<Image>("CapturedImage").Source;
+        var shown = new MemoryStream();
+        ((StreamImageSource)preview).Stream(CancellationToken.None).Result.CopyTo(shown);
+        Assert.Equal(980, SKBitmap.DecodeBounds(shown.ToArray()).Width);
         var record = Assert.Single(State.Images(Me));
         Assert.Equal(("CheckIn", "23.2599,77.4126", null), (record.ImageTitle, record.Location, record.DpmuTaskid));
         Assert.NotNull(State.File(new Uri(record.Image!).AbsolutePath));
@@ -95,6 +99,10 @@ public class AttendanceAndTaskTests : AppRig
 
         phone.Run("tap Save Image");
         Assert.True(phone.WaitFor(p => p.CurrentPage is Successfulpage03));
+        var preview = phone.CurrentPage!.Navigation.NavigationStack.OfType<ActionPage>().Last().FindByName<Image>("CapturedImage").Source;
+        var shown = new MemoryStream();
+        ((StreamImageSource)preview).Stream(CancellationToken.None).Result.CopyTo(shown);
+        Assert.Equal(980, SKBitmap.DecodeBounds(shown.ToArray()).Width);
         var record = Assert.Single(State.Images(Me));
         Assert.Equal(("Visit the Ward 4 health centre", "Met the ward staff", 1), (record.ImageTitle, record.Remarks, record.DpmuTaskid));
         Assert.NotNull(State.File(new Uri(record.Image!).AbsolutePath));
