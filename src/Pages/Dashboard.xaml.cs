@@ -348,6 +348,7 @@ namespace DordeNex.Pages
                                         catch (Exception ex)
                                         {
                                             await DisplayAlert("File Save Error", "An error occurred while saving the photo: " + ex.Message, "OK");
+                                            await Navigation.PopAsync();
                                             return;
                                         }
 
@@ -653,17 +654,20 @@ namespace DordeNex.Pages
                         else
                         {
                             await DisplayAlert("Cancelled", "Image capture was cancelled.", "OK");
+                            await Navigation.PopAsync();
                         }
                     }
                     else
                     {
                         await DisplayAlert("Unsupported", "Image capture is not supported on this device.", "OK");
+                        await Navigation.PopAsync();
                     }
                 }
             }
             catch (Exception ex)
             {
                 await DisplayAlert("Error", "An unexpected error occurred: " + ex.Message, "OK");
+                await Navigation.PopAsync();
             }
             finally
             {
@@ -762,6 +766,7 @@ namespace DordeNex.Pages
                                 "Image capture was cancelled.",
                                 "OK"
                             );
+                            await Navigation.PopAsync();
                         }
                     }
                     else
@@ -771,6 +776,7 @@ namespace DordeNex.Pages
                             "Image capture is not supported on this device.",
                             "OK"
                         );
+                        await Navigation.PopAsync();
                     }
                 }
             }
@@ -781,6 +787,7 @@ namespace DordeNex.Pages
                     "An unexpected error occurred: " + ex.Message,
                     "OK"
                 );
+                await Navigation.PopAsync();
             }
             finally
             {

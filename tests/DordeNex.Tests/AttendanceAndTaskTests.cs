@@ -18,6 +18,10 @@ public class AttendanceAndTaskTests : AppRig
     {
         var phone = LoggedIn();
         Device.Gps = new Location(23.2599, 77.4126);
+        phone.Run("tap Check In");
+        Assert.Contains("Cancelled: Image capture was cancelled.", phone.Alerts);
+        Assert.IsType<Dashboard>(phone.CurrentPage);
+
         Device.CameraFile = Photo("first.jpg");
         phone.Run("permissions off");
         phone.Run("tap Check In");
@@ -60,6 +64,10 @@ public class AttendanceAndTaskTests : AppRig
     {
         var phone = LoggedIn();
         Device.Gps = new Location(23.2599, 77.4126);
+        phone.Run("tap Check Out");
+        Assert.Contains("Cancelled: Image capture was cancelled.", phone.Alerts);
+        Assert.IsType<Dashboard>(phone.CurrentPage);
+
         Device.CameraFile = Photo("out.jpg", 800, 600);
         phone.Run("tap Check Out");
         Assert.IsType<ImageDisplayPage2>(phone.CurrentPage);
