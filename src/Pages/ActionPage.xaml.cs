@@ -11,6 +11,7 @@ using DordeNex.Service;
 using DordeNex.Pages;
 using Microsoft.Maui.Graphics.Platform;
 using SkiaSharp;
+using System.Globalization;
 
 namespace DordeNex.Pages
 {
@@ -52,10 +53,10 @@ namespace DordeNex.Pages
         {
             var apiKey = "YOUR_GOOGLE_MAPS_API_KEY";
             string imageUrl = $"https://maps.googleapis.com/maps/api/staticmap?" +
-                          $"center={latitude},{longitude}" +
+                          FormattableString.Invariant($"center={latitude},{longitude}") +
                           $"&zoom=15" +
                           $"&size=800x600" +
-                          $"&markers=color:red%7C{latitude},{longitude}" +
+                          FormattableString.Invariant($"&markers=color:red%7C{latitude},{longitude}") +
                           $"&key={apiKey}";
 
             MapImage.Source = ImageSource.FromUri(new Uri(imageUrl));
@@ -65,7 +66,7 @@ namespace DordeNex.Pages
         private async Task DisplayMapImageAsync(Location location)
         {
             var apiKey = "YOUR_GOOGLE_MAPS_API_KEY";
-            string imageUrl = $"https://maps.googleapis.com/maps/api/staticmap?center={location.Latitude},{location.Longitude}&zoom=17&size=800x600&markers=color:red%7C{location.Latitude},{location.Longitude}&key={apiKey}";
+            string imageUrl = FormattableString.Invariant($"https://maps.googleapis.com/maps/api/staticmap?center={location.Latitude},{location.Longitude}&zoom=17&size=800x600&markers=color:red%7C{location.Latitude},{location.Longitude}&key={apiKey}");
             var uri = new Uri(imageUrl);
             // The source is set on the main thread because MapImage is a UI control.
             Device.BeginInvokeOnMainThread(() =>
@@ -256,16 +257,15 @@ namespace DordeNex.Pages
                     // A blank or whitespace-only remark is sent as "Task Done".
                     string remarkType = string.IsNullOrWhiteSpace(RemarkEntry.Text) ? "Task Done" : RemarkEntry.Text;
                     var service = new ImageService();
-                    // Latitude and longitude are sent twice: once with the default
-                    // culture-dependent ToString, and once as an F6 pair such as "12.345678,
-                    // 77.123456".
+                    // Latitude and longitude are sent twice: once with the invariant ToString,
+                    // and once as an F6 pair such as "12.345678, 77.123456".
                     var ftppath = await service.AddImageAsync(
                         Common.LoggedInUserInfo.DPMUId,
                         imageUrl,
                         _item.Discription,
                         "NA",
-                        location.Latitude.ToString(),
-                        location.Longitude.ToString(),
+                        location.Latitude.ToString(CultureInfo.InvariantCulture),
+                        location.Longitude.ToString(CultureInfo.InvariantCulture),
                         $"{location.Latitude:F6}, {location.Longitude:F6}",
                         0,
                         remarkType,

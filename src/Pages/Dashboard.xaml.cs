@@ -15,6 +15,7 @@ using System.Net.Http;
 using Microsoft.Maui;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Graphics;
+using System.Globalization;
 
 namespace DordeNex.Pages
 {
@@ -452,8 +453,8 @@ namespace DordeNex.Pages
                                                     "na",  
                                                     item.Discription,
                                                     "NA",
-                                                    location.Latitude.ToString(),
-                                                    location.Longitude.ToString(),
+                                                    location.Latitude.ToString(CultureInfo.InvariantCulture),
+                                                    location.Longitude.ToString(CultureInfo.InvariantCulture),
                                                     $"{location.Latitude:F6}, {location.Longitude:F6}",
                                                     0,
                                                     "na",

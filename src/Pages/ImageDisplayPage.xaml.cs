@@ -10,6 +10,7 @@ using Microsoft.Maui;
 using DordeNex.Class;
 using Microsoft.Maui.Platform;
 using System.Net.Http.Json;
+using System.Globalization;
 
 namespace DordeNex.Pages;
 
@@ -51,7 +52,7 @@ public partial class ImageDisplayPage : ContentPage
         // Create a map image URL using Google Maps Static API
         string apiKey = "YOUR_GOOGLE_MAPS_API_KEY"; // Replace with a valid Google Maps API key
         // "%7C" is the URL-encoded "|" that separates the marker style from its coordinates.
-        string mapImageUrl = $"https://maps.googleapis.com/maps/api/staticmap?center={latitude},{longitude}&zoom=15&size=800x600&markers=color:red%7C{latitude},{longitude}&key={apiKey}";
+        string mapImageUrl = FormattableString.Invariant($"https://maps.googleapis.com/maps/api/staticmap?center={latitude},{longitude}&zoom=15&size=800x600&markers=color:red%7C{latitude},{longitude}&key={apiKey}");
 
         // Set the image source
         MapImage.Source = ImageSource.FromUri(new Uri(mapImageUrl));
@@ -68,7 +69,7 @@ public partial class ImageDisplayPage : ContentPage
         int zoom = 17;
 
         // Create a map image URL using Google Maps Static API
-        string mapImageUrl = $"https://maps.googleapis.com/maps/api/staticmap?center={location.Latitude},{location.Longitude}&zoom={zoom}&size=800x600&markers=color:red%7C{location.Latitude},{location.Longitude}&key={apiKey}";
+        string mapImageUrl = FormattableString.Invariant($"https://maps.googleapis.com/maps/api/staticmap?center={location.Latitude},{location.Longitude}&zoom={zoom}&size=800x600&markers=color:red%7C{location.Latitude},{location.Longitude}&key={apiKey}");
         // Create a Uri object from the map image URL
         var mapImageUri = new Uri(mapImageUrl);
 
@@ -275,8 +276,8 @@ public partial class ImageDisplayPage : ContentPage
                     imageUrl,
                     "CheckIn",
                     "NA",
-                    location.Latitude.ToString(),
-                    location.Longitude.ToString(),
+                    location.Latitude.ToString(CultureInfo.InvariantCulture),
+                    location.Longitude.ToString(CultureInfo.InvariantCulture),
                     $"{location.Latitude:F6}, {location.Longitude:F6}",
                     0,
                     "CheckIn", captureDatetime,

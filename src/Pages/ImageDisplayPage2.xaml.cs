@@ -2,6 +2,7 @@ using DordeNex.Service;
 using Microsoft.Maui.Devices.Sensors;
 using DordeNex.Class;
 using SkiaSharp;
+using System.Globalization;
 
 namespace DordeNex.Pages;
 
@@ -21,7 +22,7 @@ public partial class ImageDisplayPage2 : ContentPage
         DisplayCapturedImage();
 
         string apiKey = "YOUR_GOOGLE_MAPS_API_KEY";
-        MapImage.Source = ImageSource.FromUri(new Uri($"https://maps.googleapis.com/maps/api/staticmap?center={latitude},{longitude}&zoom=17&size=800x600&markers=color:red%7C{latitude},{longitude}&key={apiKey}"));
+        MapImage.Source = ImageSource.FromUri(new Uri(FormattableString.Invariant($"https://maps.googleapis.com/maps/api/staticmap?center={latitude},{longitude}&zoom=17&size=800x600&markers=color:red%7C{latitude},{longitude}&key={apiKey}")));
 
         LatitudeLabel.Text = $"{latitude:F4}";
         LongitudeLabel.Text = $"{longitude:F4}";
@@ -99,8 +100,8 @@ public partial class ImageDisplayPage2 : ContentPage
             imageUrl,
             "CheckOut",
             "NA",
-            location.Latitude.ToString(),
-            location.Longitude.ToString(),
+            location.Latitude.ToString(CultureInfo.InvariantCulture),
+            location.Longitude.ToString(CultureInfo.InvariantCulture),
             $"{location.Latitude:F6}, {location.Longitude:F6}",
             0,
             "CheckOut", DateTime.Now,

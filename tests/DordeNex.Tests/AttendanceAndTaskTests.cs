@@ -1,3 +1,4 @@
+using System.Globalization;
 using DordeNex.Pages;
 using Microsoft.Maui.Devices.Sensors;
 using SkiaSharp;
@@ -35,8 +36,17 @@ public class AttendanceAndTaskTests : AppRig
         Assert.Contains("first.jpg", screen);
 
         Device.CameraFile = Photo("second.jpg", 900, 1200);
-        phone.Run("tap Retake Image");
-        Assert.True(phone.WaitFor(p => p.CurrentPage is ImageDisplayPage && p.Screen().Contains("second.jpg")));
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE"); // a decimal comma
+        try
+        {
+            phone.Run("tap Retake Image");
+            Assert.True(phone.WaitFor(p => p.CurrentPage is ImageDisplayPage && p.Screen().Contains("second.jpg")));
+            Assert.Contains("staticmap?center=23.2599,77.4126&zoom=17", phone.Screen());
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = null;
+        }
 
         phone.Run("tap Check In");
         Assert.True(phone.WaitFor(p => p.CurrentPage is Successfulpage));
