@@ -42,8 +42,8 @@ namespace DordeNex.Pages
             LatitudeLabel.Text = $"{latitude:F4}";
             LongitudeLabel.Text = $"{longitude:F4}";
             DateLabel.Text = captureDateTime.ToString("dd/MM/yyyy");
-            // "hh" is a 12-hour clock with no AM/PM marker, so 14:05:09 shows as 02:05:09.
-            TimeLabel.Text = captureDateTime.ToString("hh:mm:ss");
+            // "hh" is a 12-hour clock and "tt" its AM/PM marker, so 14:05:09 shows as 02:05:09 PM.
+            TimeLabel.Text = captureDateTime.ToString("hh:mm:ss tt");
             // This runs after LoadMapImage and sets the same MapImage at zoom 17, so its image
             // replaces the zoom-15 one. The call is not awaited.
             DisplayMapImageAsync(location);

@@ -41,8 +41,8 @@ public partial class ImageDisplayPage : ContentPage
 
         // Set the date and time labels
         DateLabel.Text = captureDateTime.ToString("dd/MM/yyyy");
-        // Uses the 12-hour "hh" specifier with no AM/PM marker, e.g. 14:05:09 shows as "02:05:09".
-        TimeLabel.Text = captureDateTime.ToString("hh:mm:ss");
+        // Uses the 12-hour "hh" specifier with the AM/PM marker, e.g. 14:05:09 shows as "02:05:09 PM".
+        TimeLabel.Text = captureDateTime.ToString("hh:mm:ss tt");
 
         // Display the map image
         DisplayMapImageAsync(location);

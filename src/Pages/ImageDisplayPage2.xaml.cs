@@ -27,7 +27,7 @@ public partial class ImageDisplayPage2 : ContentPage
         LatitudeLabel.Text = $"{latitude:F4}";
         LongitudeLabel.Text = $"{longitude:F4}";
         DateLabel.Text = captureDateTime.ToString("dd/MM/yyyy");
-        TimeLabel.Text = captureDateTime.ToString("hh:mm:ss");
+        TimeLabel.Text = captureDateTime.ToString("hh:mm:ss tt");
     }
 
     private async void DisplayCapturedImage()
