@@ -125,7 +125,7 @@ namespace DordeNex.Pages
 
                         // Decode returns null if the bytes cannot be decoded, and the next use
                         // then throws into the catch below.
-                        var originalBitmap = SKBitmap.Decode(memoryStream);
+                        using var originalBitmap = SKBitmap.Decode(memoryStream);
 
                         // Define the cropping rectangle 50px from Right and Left, 350px from the bottom, and 450px from the top
                         int topMargin = 450;  // 450px from the top
@@ -148,7 +148,7 @@ namespace DordeNex.Pages
                         var cropRect = new SKRectI(cropLeft, cropTop, cropLeft + cropWidth, cropTop + cropHeight);
 
                         // Create a new bitmap for the cropped image
-                        var croppedBitmap = new SKBitmap(cropWidth, cropHeight);
+                        using var croppedBitmap = new SKBitmap(cropWidth, cropHeight);
 
                         // Draw the cropped portion onto the new bitmap
                         using (var canvas = new SKCanvas(croppedBitmap))
@@ -159,7 +159,11 @@ namespace DordeNex.Pages
                         // Convert the cropped image to a Stream for further use
                         using (var croppedStream = new MemoryStream())
                         {
-                            SKImage.FromBitmap(croppedBitmap).Encode().SaveTo(croppedStream);
+                            using (var croppedImage = SKImage.FromBitmap(croppedBitmap))
+                            using (var encoded = croppedImage.Encode())
+                            {
+                                encoded.SaveTo(croppedStream);
+                            }
                             // The stream is rewound so the upload reads from the start. The image
                             // source set below reads its own copy of the bytes.
                             croppedStream.Position = 0;

@@ -134,7 +134,7 @@ public partial class ImageDisplayPage : ContentPage
                     // Rewind after copying, otherwise Decode starts reading at the end of the
                     // stream and finds no image.
                     memoryStream.Position = 0;
-                    var bitmap = SkiaSharp.SKBitmap.Decode(memoryStream);
+                    using var bitmap = SkiaSharp.SKBitmap.Decode(memoryStream);
 
                     // Define cropping region (adjust based on UI blocks)
                     int topCrop = 340;    // Height of the top UI block
@@ -158,7 +158,7 @@ public partial class ImageDisplayPage : ContentPage
                     var rect = new SKRectI(x, y, x+width, y+height); // Create the crop rectangle
 
                     // Create a new bitmap with the cropped region
-                    var croppedBitmap = new SKBitmap(width, height, false);
+                    using var croppedBitmap = new SKBitmap(width, height, false);
 
                     using (var canvas = new SKCanvas(croppedBitmap))
                     {
