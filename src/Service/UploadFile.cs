@@ -175,8 +175,7 @@ namespace DordeNex.Service
                 }
             }
 
-            // The resized bitmap is not disposed.
-            var resized = original.Resize(new SKImageInfo(newWidth, newHeight), SKFilterQuality.Medium);
+            using var resized = original.Resize(new SKImageInfo(newWidth, newHeight), SKFilterQuality.Medium);
             if (resized == null)
                 throw new InvalidOperationException("Failed to resize the image.");
 
@@ -189,7 +188,7 @@ namespace DordeNex.Service
             // The first one that fits is used.
             do
             {
-                var data = image.Encode(SKEncodedImageFormat.Jpeg, quality);
+                using var data = image.Encode(SKEncodedImageFormat.Jpeg, quality);
                 if (data.Size <= targetSizeKB * 1024)
                 {
                     compressedStream = new MemoryStream(data.ToArray());
