@@ -25,7 +25,8 @@ namespace DordeNex.Pages
         {
             try
             {
-                var totalLeavesService = new TotalLeavesService(new HttpClient());
+                using var leavesClient = new HttpClient();
+                var totalLeavesService = new TotalLeavesService(leavesClient);
                 var Leave = await totalLeavesService.totalLeaves(Common.LoggedInUserInfo.DPMUId);
 
                 if (Leave != null && Leave.Status && Leave.ListData != null)

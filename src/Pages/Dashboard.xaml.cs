@@ -77,7 +77,7 @@ namespace DordeNex.Pages
 
             try
             {
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
                 var loginService = new LoginService(httpClient);
 
                 
@@ -187,7 +187,8 @@ namespace DordeNex.Pages
                 ScheduleContainer.IsVisible = true;
             }
 
-            var totalLeavesService = new TotalLeavesService(new HttpClient());
+            using var leavesClient = new HttpClient();
+            var totalLeavesService = new TotalLeavesService(leavesClient);
             TotalLeavesInfo leavesResponse = await totalLeavesService.totalLeaves((int)DordeNex.Class.Common.LoggedInUserInfo.DPMUId);
 
             if (leavesResponse != null && leavesResponse.Status)

@@ -44,7 +44,7 @@ namespace DordeNex.Pages
             try
             {
                 // Perform login request
-                HttpClient _client = new HttpClient();
+                using HttpClient _client = new HttpClient();
                 LoginService Login = new LoginService(_client);
 
                 string username = UsernameEntry.Text?.Trim();
