@@ -15,15 +15,14 @@ namespace DordeNex.Service
         public async Task<Leaveinfo?> leave(int dpmuid,string fromdate,string todate, string description, string remark, bool isapproved)
         {
             var URL = "https://api.fieldportal.example/api/Dpmu/ApplyForLeave";
-            // The arguments are crossed: description goes into Remarks and remark goes into
-            // Description. Parse failures throw before the try.
+            // Parse failures throw before the try.
             var payload = new leavePayload
             {
                 DPMUId = dpmuid,
                 FromDate = DateTime.Parse(fromdate), // Just use DateTime directly
                 ToDate = DateTime.Parse(todate), // Same here
-                Remarks = description,
-                Description = remark,
+                Remarks = remark,
+                Description = description,
                 IsApproved = isapproved
             };
 

@@ -131,6 +131,7 @@ public class JobTests : AppRig
         Assert.IsType<Dashboard>(phone.CurrentPage);
         var leave = Assert.Single(State.Leaves(State.Login(User, Password, out _)!));
         Assert.Equal((DateTime.Today.AddDays(2), DateTime.Today.AddDays(3)), (leave.From, leave.To));
+        Assert.Equal(("Sick Leave", "fever"), (leave.Description, leave.Remarks));
 
         phone.Run("menu Apply Leave");
         phone.Run($"date ToDatePicker {Today(2)}");
