@@ -14,9 +14,9 @@ namespace DordeNex.Service
 
         public async Task<checkInInfo?> CheckIn(int DpmuId, string ImageTitle)
         {
-            // DpmuId comes from the session, not the argument. ImageTitle is inserted without
-            // escaping, so characters like '&' or '#' change the query.
-            string url = $"https://api.fieldportal.example/api/Dpmu/GetImageCheckInOut?DpmuId={Common.LoggedInUserInfo.DPMUId}&ImageTitle={ImageTitle}";
+            // DpmuId comes from the session, not the argument. ImageTitle is escaped, so characters
+            // like '&' or '#' stay part of the title.
+            string url = $"https://api.fieldportal.example/api/Dpmu/GetImageCheckInOut?DpmuId={Common.LoggedInUserInfo.DPMUId}&ImageTitle={Uri.EscapeDataString(ImageTitle)}";
 
             using (HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, url))
             {
