@@ -14,6 +14,16 @@ public class AttendanceAndTaskTests : AppRig
 {
     Server.SeedUser Me => State.Login(User, Password, out _)!;
 
+    /// <summary>
+    /// The width of the cropped screen that the page's CapturedImage shows.
+    /// </summary>
+    static int PreviewWidth(Page page)
+    {
+        var shown = new MemoryStream();
+        ((StreamImageSource)page.FindByName<Image>("CapturedImage").Source).Stream(CancellationToken.None).Result.CopyTo(shown);
+        return SKBitmap.DecodeBounds(shown.ToArray()).Width;
+    }
+
     [Fact]
     public void CheckIn_RecordsTheCapturedScreen_ThenShowsTheRecordedImage()
     {
@@ -50,10 +60,7 @@ public class AttendanceAndTaskTests : AppRig
 
         phone.Run("tap Check In");
         Assert.True(phone.WaitFor(p => p.CurrentPage is Successfulpage));
-        var preview = phone.CurrentPage!.Navigation.NavigationStack.OfType<ImageDisplayPage>().Last().FindByName<Image>("CapturedImage").Source;
-        var shown = new MemoryStream();
-        ((StreamImageSource)preview).Stream(CancellationToken.None).Result.CopyTo(shown);
-        Assert.Equal(980, SKBitmap.DecodeBounds(shown.ToArray()).Width);
+        Assert.Equal(980, PreviewWidth(phone.CurrentPage!.Navigation.NavigationStack.OfType<ImageDisplayPage>().Last()));
         var record = Assert.Single(State.Images(Me));
         Assert.Equal(("CheckIn", "23.2599,77.4126", null), (record.ImageTitle, record.Location, record.DpmuTaskid));
         Assert.NotNull(State.File(new Uri(record.Image!).AbsolutePath));
@@ -117,10 +124,7 @@ public class AttendanceAndTaskTests : AppRig
 
         phone.Run("tap Save Image");
         Assert.True(phone.WaitFor(p => p.CurrentPage is Successfulpage03));
-        var preview = phone.CurrentPage!.Navigation.NavigationStack.OfType<ActionPage>().Last().FindByName<Image>("CapturedImage").Source;
-        var shown = new MemoryStream();
-        ((StreamImageSource)preview).Stream(CancellationToken.None).Result.CopyTo(shown);
-        Assert.Equal(980, SKBitmap.DecodeBounds(shown.ToArray()).Width);
+        Assert.Equal(980, PreviewWidth(phone.CurrentPage!.Navigation.NavigationStack.OfType<ActionPage>().Last()));
         var record = Assert.Single(State.Images(Me));
         Assert.Equal(("Visit the Ward 4 health centre", "Met the ward staff", 1), (record.ImageTitle, record.Remarks, record.DpmuTaskid));
         Assert.NotNull(State.File(new Uri(record.Image!).AbsolutePath));
