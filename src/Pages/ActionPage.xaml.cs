@@ -111,11 +111,11 @@ namespace DordeNex.Pages
 
         public async Task<string> TakeScreenshotAsync()
         {
-            if (global::Microsoft.Maui.Media.Screenshot.Default.IsCaptureSupported)
+            if (Screenshot.Default.IsCaptureSupported)
             {
                 try
                 {
-                    var screenshotResult = await global::Microsoft.Maui.Media.Screenshot.Default.CaptureAsync();
+                    var screenshotResult = await Screenshot.Default.CaptureAsync();
                     Console.WriteLine("Screenshot captured successfully.");
 
                     using (var memoryStream = new MemoryStream())

@@ -1,6 +1,6 @@
 namespace DordeNex.Pages
 {
-    public partial class loadingPage : global::Microsoft.Maui.Controls.ContentPage
+    public partial class loadingPage : ContentPage
     {
         
         public loadingPage()
