@@ -173,10 +173,9 @@ namespace DordeNex.Pages
 
                             // The upload must succeed first, because the URL it returns is what
                             // gets reported to the server.
-                            var uploadResult = await UploadImageAsync(croppedStream);
-                            if (!string.IsNullOrEmpty(uploadResult))
+                            var imageUrl = await UploadImageAsync(croppedStream);
+                            if (!string.IsNullOrEmpty(imageUrl))
                             {
-                                var imageUrl = uploadResult;
                                 await AddImageInfoToServer(imageUrl);
                                 // Setting this keeps DisplayCapturedImage from putting the
                                 // original photo back over the cropped one.

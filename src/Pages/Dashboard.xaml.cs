@@ -109,8 +109,6 @@ namespace DordeNex.Pages
                 return;
             }
 
-            DateTime today = DateTime.Today;
-
             try
             {
               
@@ -189,7 +187,7 @@ namespace DordeNex.Pages
 
             using var leavesClient = new HttpClient();
             var totalLeavesService = new TotalLeavesService(leavesClient);
-            TotalLeavesInfo leavesResponse = await totalLeavesService.totalLeaves((int)DordeNex.Class.Common.LoggedInUserInfo.DPMUId);
+            TotalLeavesInfo leavesResponse = await totalLeavesService.totalLeaves(DordeNex.Class.Common.LoggedInUserInfo.DPMUId);
 
             if (leavesResponse != null && leavesResponse.Status)
             {
@@ -842,8 +840,7 @@ namespace DordeNex.Pages
         {
             try
             {
-                var currentProcess = Process.GetCurrentProcess();
-                currentProcess.Kill();
+                Process.GetCurrentProcess().Kill();
                 return true;
             }
             catch (Exception ex)

@@ -124,8 +124,7 @@ namespace DordeNex.Pages
             // Kill the current process
             try
             {
-                var currentProcess = Process.GetCurrentProcess();
-                currentProcess.Kill();
+                Process.GetCurrentProcess().Kill();
                 return true;
             }
             catch (Exception ex)

@@ -28,8 +28,7 @@ protected override bool OnBackButtonPressed()
               Navigation.PushAsync(new Dashboard());
             }
             else{
-                      Process currentProcess = Process.GetCurrentProcess();
-                        currentProcess.Kill();
+                      Process.GetCurrentProcess().Kill();
             }
 
              // Returning true tells MAUI the back press is handled, so the default pop never runs.

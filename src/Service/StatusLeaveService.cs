@@ -23,8 +23,7 @@ namespace DordeNex.Service
 
                 if (response.IsSuccessStatusCode)
                 {
-                    var status = JsonConvert.DeserializeObject<StatusLeaveInfo>(await response.Content.ReadAsStringAsync());
-                    return status;
+                    return JsonConvert.DeserializeObject<StatusLeaveInfo>(await response.Content.ReadAsStringAsync());
                 }
                 else
                 {
