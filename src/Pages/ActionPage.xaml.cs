@@ -262,7 +262,7 @@ namespace DordeNex.Pages
                     var service = new ImageService();
                     // Latitude and longitude are sent twice: once with the invariant ToString,
                     // and once as an F6 pair such as "12.345678, 77.123456".
-                    var ftppath = await service.AddImageAsync(
+                    var response = await service.AddImageAsync(
                         Common.LoggedInUserInfo.DPMUId,
                         imageUrl,
                         _item.Discription,
@@ -278,7 +278,7 @@ namespace DordeNex.Pages
 
                     // Only a non-null result navigates on to the success page. Any other outcome
                     // keeps the user here to retry.
-                    if (ftppath != null)
+                    if (response != null)
                     {
                         Console.WriteLine("Image info successfully added to the server.");
                         await Navigation.PushAsync(new Successfulpage03());

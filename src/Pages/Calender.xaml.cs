@@ -27,14 +27,14 @@ namespace DordeNex.Pages
             {
                 using var leavesClient = new HttpClient();
                 var totalLeavesService = new TotalLeavesService(leavesClient);
-                var Leave = await totalLeavesService.totalLeaves(Common.LoggedInUserInfo.DPMUId);
+                var leavesResponse = await totalLeavesService.totalLeaves(Common.LoggedInUserInfo.DPMUId);
 
-                if (Leave != null && Leave.Status && Leave.ListData != null)
+                if (leavesResponse != null && leavesResponse.Status && leavesResponse.ListData != null)
                 {
                     EventCollection events = new EventCollection();
                     int leaveCount = 0;
 
-                    foreach (var item in Leave.ListData)
+                    foreach (var item in leavesResponse.ListData)
                     {
                         // Entries whose date is not exactly in dd-MM-yyyy form are skipped and not
                         // counted. "05-03-2024" parses as 5 March, not 3 May.

@@ -64,11 +64,11 @@ namespace DordeNex.Pages
             }
 
          
-            string savedEmail = Microsoft.Maui.Storage.Preferences.Get("Username", string.Empty);
+            string savedUsername = Microsoft.Maui.Storage.Preferences.Get("Username", string.Empty);
             string savedPassword = await Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("Password") ?? string.Empty;
 
            
-            if (string.IsNullOrWhiteSpace(savedEmail) || string.IsNullOrWhiteSpace(savedPassword))
+            if (string.IsNullOrWhiteSpace(savedUsername) || string.IsNullOrWhiteSpace(savedPassword))
             {
                 await DisplayAlert("Login Required", "Please login again.", "OK");
                 await Navigation.PushAsync(new LoginPage());
@@ -81,7 +81,7 @@ namespace DordeNex.Pages
                 var loginService = new LoginService(httpClient);
 
                 
-                var loginResponse = await loginService.Login(savedEmail, savedPassword);
+                var loginResponse = await loginService.Login(savedUsername, savedPassword);
 
                 if (loginResponse == null || string.IsNullOrEmpty(loginResponse.Token))
                 {
@@ -156,12 +156,12 @@ namespace DordeNex.Pages
             }
 
             var approveService = new ApproveLeaveService();
-            ApproveLeave response1 = await approveService.approveleave(DordeNex.Class.Common.LoggedInUserInfo.DPMUId);
+            ApproveLeave approveResponse = await approveService.approveleave(DordeNex.Class.Common.LoggedInUserInfo.DPMUId);
 
-            if (response1 != null && response1.Status && response1.Data != null)
+            if (approveResponse != null && approveResponse.Status && approveResponse.Data != null)
             {
-                bool isLeave = response1.Data.IsOnLeave;
-                bool isHoliday = response1.Data.IsHoliday;
+                bool isLeave = approveResponse.Data.IsOnLeave;
+                bool isHoliday = approveResponse.Data.IsHoliday;
 
                
                 AttendanceFrame.IsVisible = !(isLeave || isHoliday);

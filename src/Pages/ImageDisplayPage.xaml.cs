@@ -271,7 +271,7 @@ public partial class ImageDisplayPage : ContentPage
                 var captureDatetime = DateTime.Now;
 
                 ImageService imageService = new ImageService();
-                var isSaved = await imageService.AddImageAsync(
+                var response = await imageService.AddImageAsync(
                     DordeNex.Class.Common.LoggedInUserInfo.DPMUId,
                     imageUrl,
                     "CheckIn",
@@ -284,7 +284,7 @@ public partial class ImageDisplayPage : ContentPage
                     null);
 
                 // Proceed if the image was successfully added
-                if (isSaved!=null)
+                if (response!=null)
                 {
                     Console.WriteLine("Image info successfully added to the server.");
                        await Navigation.PushAsync(new Successfulpage());

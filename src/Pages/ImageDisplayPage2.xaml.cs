@@ -95,7 +95,7 @@ public partial class ImageDisplayPage2 : ContentPage
     private async Task AddImageInfoToServer(string imageUrl)
     {
         var imageService = new ImageService();
-        var isSaved = await imageService.AddImageAsync(
+        var response = await imageService.AddImageAsync(
             Common.LoggedInUserInfo.DPMUId,
             imageUrl,
             "CheckOut",
@@ -107,7 +107,7 @@ public partial class ImageDisplayPage2 : ContentPage
             "CheckOut", DateTime.Now,
             null);
 
-        if (isSaved != null)
+        if (response != null)
         {
             await Navigation.PushAsync(new Successfulpage2());
         }

@@ -44,8 +44,8 @@ namespace DordeNex.Pages
             try
             {
                 // Perform login request
-                using HttpClient _client = new HttpClient();
-                LoginService Login = new LoginService(_client);
+                using HttpClient httpClient = new HttpClient();
+                LoginService loginService = new LoginService(httpClient);
 
                 string username = UsernameEntry.Text?.Trim();
                 string password = PasswordEntry.Text?.Trim();
@@ -61,20 +61,20 @@ namespace DordeNex.Pages
                 Common.Username = username;
                 Common.Password = password;
 
-                InfoLogin InfoLogin = await Login.Login(username, password);
+                InfoLogin loginResponse = await loginService.Login(username, password);
 
                 // Save this information globally
-               Common.LoggedInUserInfo = InfoLogin;
+               Common.LoggedInUserInfo = loginResponse;
 
                 // Check if login was successful and the token is not null or empty
-                if (InfoLogin != null && !string.IsNullOrEmpty(InfoLogin.Token))
+                if (loginResponse != null && !string.IsNullOrEmpty(loginResponse.Token))
                 {
                     // Save the username to preferences and the password to secure storage
                     Preferences.Set("Username", username);
                     await SecureStorage.Default.SetAsync("Password", password);
 
                     // Convert InfoLogin object to JSON string
-                    string loggedInUserInfoJson = Newtonsoft.Json.JsonConvert.SerializeObject(InfoLogin);
+                    string loggedInUserInfoJson = Newtonsoft.Json.JsonConvert.SerializeObject(loginResponse);
 
                     // Save the InfoLogin object as a JSON string in preferences
                     Preferences.Set("LoggedInUserInfo", loggedInUserInfoJson);

@@ -48,9 +48,9 @@ public partial class leave_page : ContentPage
             // With no type picked, "Leave" is sent.
             string selectedLeaveType = LeaveTypePicker.SelectedItem?.ToString() ?? "Leave";
             string remark = RemarkEditor.Text ?? "";
-            bool status = false;
+            bool isApproved = false;
             leaveService leaveservice = new leaveService();
-            var result = await leaveservice.leave(DPMUId, fromDate, toDate, selectedLeaveType, remark, status);
+            var result = await leaveservice.leave(DPMUId, fromDate, toDate, selectedLeaveType, remark, isApproved);
 
             // Null check
             if (result != null)
