@@ -61,8 +61,8 @@ public partial class ImageDisplayPage2 : ContentPage
             using var bitmap = SKBitmap.Decode(memoryStream);
 
             int x = 50, y = 340;
-            int width = bitmap.Width - 50 - 50;
-            int height = bitmap.Height - 340 - 430;
+            int width = bitmap.Width - x - 50;
+            int height = bitmap.Height - y - 430;
             using var croppedBitmap = new SKBitmap(width, height, false);
             using (var canvas = new SKCanvas(croppedBitmap))
             {
