@@ -8,7 +8,7 @@ using Device = Phone.Device;
 namespace DordeNex.Tests;
 
 /// <summary>
-/// Jobs 6-10: check in, check out, tasks with and without a photo, and their review.
+/// Check in, check out, tasks with and without a photo, and their review.
 /// </summary>
 public class AttendanceAndTaskTests : AppRig
 {

@@ -6,7 +6,8 @@ using Device = Phone.Device;
 namespace DordeNex.Tests;
 
 /// <summary>
-/// Jobs 1-5 and 11-17, each run from its start in the phone as a user would run it.
+/// Start, login, dashboard, leave, payslip, calendar, logout and back, each run from its start in
+/// the phone as a user would run it.
 /// </summary>
 public class JobTests : AppRig
 {
